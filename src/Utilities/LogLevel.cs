@@ -1,0 +1,8 @@
+namespace PhoneFlash.Utilities
+{
+    /// <summary>
+    /// Severity levels, ordered from least to most severe.
+    /// </summary>
+    public enum LogLevel
+    { Info, Warning, Error }
+}
