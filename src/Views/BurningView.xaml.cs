@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Shapes;
 
 namespace PhoneFlash.Views
 {
@@ -81,6 +80,7 @@ namespace PhoneFlash.Views
                 // Step 2: Check USB Connection
                 UpdateProgress("יש לחבר את המכשיר למחשב");
                 bool successConnect = await WaitForUSBConnection(cts.Token, 1800);
+                detectedPort = PortDetector.DetectPhonePort();
                 UpdateProgress("Checking version file...");
                 // Step 3: Download the version RAR file
                 bool successDownload = await DownloadVersionFileIfNeeded();
