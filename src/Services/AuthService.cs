@@ -18,7 +18,7 @@ namespace PhoneFlash.Services
         /// Login posts to the WordPress JWT authentication plugin's token route; the server reply
         /// is either a token object or an error object with a message field.
         /// </summary>
-        private static readonly string loginEndpoint = "https://auth-server.example/wp-json/jwt-auth/v1/token";
+        private static readonly string loginEndpoint = ServerAddress.Apply("https://auth-server.example/wp-json/jwt-auth/v1/token");
 
         public static async Task<AuthResult> LoginAsync(string username, string password)
         {

@@ -16,14 +16,14 @@ namespace PhoneFlash.Services
     public static class BurnService
     {
         // URL עבור שליפת ספירת ה-"שריפות" האישיות של המשתמש
-        private static readonly string currentEndpoint = "https://acme.example/wp-json/phoneflash/v1/me";
+        private static readonly string currentEndpoint = ServerAddress.Apply("https://acme.example/wp-json/phoneflash/v1/me");
 
         // URL עבור רישום הצלחת FLASH (מעדכן את סה"כ)
-        private static readonly string successEndpoint = "https://acme.example/wp-json/phoneflash/v1/flash-success";
+        private static readonly string successEndpoint = ServerAddress.Apply("https://acme.example/wp-json/phoneflash/v1/flash-success");
 
         // URL לספירה הגלובלית, עם פרמטר cb=GUID כדי לעקוף מטמון
         private static readonly string totalEndpoint =
-            "https://acme.example/wp-json/phoneflash/v1/summary?cb=" + Guid.NewGuid().ToString();
+            ServerAddress.Apply("https://acme.example/wp-json/phoneflash/v1/summary?cb=" + Guid.NewGuid().ToString());
 
         /// <summary>
         /// GetUserBurnAsync - שולף burn_count המקומי (personal flash_count + credits)

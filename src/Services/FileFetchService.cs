@@ -53,7 +53,7 @@ namespace PhoneFlash.Services
             string perPage = filePrefix != null ? "20" : "1";
             string? fileUrl = null;
 
-            string wordpressApiUrl = $"https://media-host.example/wp-json/wp/v2/media?search={fileSuffix}&per_page={perPage}&order=desc&orderby=date";
+            string wordpressApiUrl = ServerAddress.Apply($"https://media-host.example/wp-json/wp/v2/media?search={fileSuffix}&per_page={perPage}&order=desc&orderby=date");
             try
             {
                 List<MediaItem> mediaItems = await client.GetFromJsonAsync<List<MediaItem>>(wordpressApiUrl)!;
