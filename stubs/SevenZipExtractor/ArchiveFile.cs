@@ -17,7 +17,7 @@ namespace SevenZipExtractor
         public ArchiveFile(string archiveFilePath)
         {
             _archiveFilePath = archiveFilePath;
-            using var archive = ArchiveFactory.OpenArchive(archiveFilePath, new ReaderOptions());
+            using var archive = ArchiveFactory.OpenArchive(archiveFilePath);
             Entries = archive.Entries.Select(e => new Entry { FileName = e.Key }).ToList();
         }
 
