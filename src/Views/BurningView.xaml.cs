@@ -27,7 +27,7 @@ namespace PhoneFlash.Views
     {
         private MainWindow _mainWindow;
         private readonly FileDownloadService _downloadService;
-        private readonly CancellationTokenSource cts;
+        private CancellationTokenSource cts;
         private string? detectedPort;
         private bool _isBurning = false;
         private string rarFilePath = Path.Combine(Path.GetTempPath(), "version_show.rar");
@@ -302,7 +302,7 @@ namespace PhoneFlash.Views
             {
                 if (IsPhoneConnected())
                     return true;
-                await Task.Delay(1000);
+                await Task.Delay(1000, token);
             }
             Logger.error("Failed to detect your phone. Please try again later.");
             return false;
@@ -446,6 +446,7 @@ namespace PhoneFlash.Views
 
                 // Not awaited. The outcome is handled inside StartBurningProcess through
                 // OnBurningCompleted or OnBurningFailed.
+                cts = new CancellationTokenSource();
                 _ = StartBurningProcess();
             }
             else
@@ -468,8 +469,6 @@ namespace PhoneFlash.Views
                     UpdateProgress("Process canceled by user.",LogLevel.Warning);
                     FlashingTool.StopFlashingProcess();
                     _downloadService.StopDownload();
-                    // The token source is readonly and created once, so after one cancel the token
-                    // stays cancelled for the lifetime of this view.
                     cts.Cancel();
                     OnBurningFailed();
                 }
@@ -558,7 +557,7 @@ namespace PhoneFlash.Views
                     {
                         // While HasUnsynced is true, isEnabledFlash returns false, so no further
                         // flash can start until the flag is cleared.
-                        UserState.Instance.HasUnsynced = true;
+                        Application.Current.Dispatcher.Invoke(() => UserState.Instance.HasUnsynced = true);
                         Logger.error("Failed to increment burn count: " + res.Message);
                     }
                 });

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using PhoneFlash.Import;
 using PhoneFlash.Services;
+using PhoneFlash.Utilities;
 using PhoneFlashServer;
 using Xunit;
 
@@ -107,6 +108,29 @@ namespace PhoneFlash.Tests
             finally
             {
                 SecureTempFolder.Delete(extractDir);
+            }
+        }
+
+        [Fact]
+        public async Task Download_StoppedAtItsFirstProgressLine_GivesFalseAndLeavesNoFile()
+        {
+            string fileUrl = await FileFetchService.FetchFileFromWordPressSite("showf2.rar", null);
+            string rarFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rar");
+            var downloadService = new FileDownloadService();
+            Action<string> stopAtProgress = (line) =>
+            {
+                if (line.Contains("Downloading:"))
+                    downloadService.StopDownload();
+            };
+            Logger.LogUpdated += stopAtProgress;
+            try
+            {
+                Assert.False(await downloadService.DownloadFileAsync(fileUrl, rarFilePath));
+                Assert.False(File.Exists(rarFilePath));
+            }
+            finally
+            {
+                Logger.LogUpdated -= stopAtProgress;
             }
         }
 
