@@ -20,7 +20,7 @@ namespace PhoneFlash.Services
                     {
                         string destinationPath = Path.GetFullPath(Path.Combine(outputDir, entry.FileName));
 
-                        if (!destinationPath.StartsWith(Path.GetFullPath(outputDir), StringComparison.OrdinalIgnoreCase))
+                        if (!destinationPath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(outputDir)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                             throw new InvalidOperationException(
                                 "Blocked path traversal in archive.");
                     }
