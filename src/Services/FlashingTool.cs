@@ -58,6 +58,7 @@ namespace PhoneFlash.Services
                     CreateNoWindow = true
                 };
 
+                process?.Dispose();
                 process = new Process { StartInfo = psi };
 
                 process.OutputDataReceived += (sender, e) =>
@@ -92,9 +93,9 @@ namespace PhoneFlash.Services
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
 
-                process.WaitForExit();
+                await process.WaitForExitAsync();
 
-                if (process.HasExited)
+                if (process?.HasExited == true)
                 {
                     if (isSuccess && !hasErrors)
                     {

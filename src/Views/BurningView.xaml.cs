@@ -384,9 +384,9 @@ namespace PhoneFlash.Views
         private async Task<bool> RunFlashingSoftware(string pacFilePath)
         {
             bool resetPhone = true;
-            // Flashing blocks, so it runs on a thread-pool thread. Its progress callback arrives
-            // off the UI thread and has to go through Dispatcher.Invoke, because UpdateProgress
-            // writes to TxtProgress.
+            // Flashing runs on a thread-pool thread. Its progress callback arrives off the UI
+            // thread and has to go through Dispatcher.Invoke, because UpdateProgress writes to
+            // TxtProgress.
             bool success = await Task.Run(
                 () => FlashingTool.FlashDevice(pacFilePath,detectedPort, resetPhone, (msg, level) =>
                 {

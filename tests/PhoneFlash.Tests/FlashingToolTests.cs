@@ -12,7 +12,10 @@ namespace PhoneFlash.Tests
         {
             string scatter = Path.GetTempFileName();
 
-            Assert.True(await FlashingTool.FlashDevice(scatter, "COM3", true));
+            Task<bool> flash = FlashingTool.FlashDevice(scatter, "COM3", true);
+            // The caller is handed the task while the tool still runs, not held for the whole flash.
+            Assert.False(flash.IsCompleted);
+            Assert.True(await flash);
             Assert.False(File.Exists(scatter));
 
             Assert.False(await FlashingTool.FlashDevice(scatter, "COM3", true));
