@@ -22,7 +22,7 @@ namespace PhoneFlash.Services
         private static readonly string successEndpoint = ServerAddress.Apply("https://acme.example/wp-json/phoneflash/v1/flash-success");
 
         // URL לספירה הגלובלית, עם פרמטר cb=GUID כדי לעקוף מטמון
-        private static readonly string totalEndpoint =
+        private static string totalEndpoint =>
             ServerAddress.Apply("https://acme.example/wp-json/phoneflash/v1/summary?cb=" + Guid.NewGuid().ToString());
 
         /// <summary>
@@ -211,8 +211,7 @@ namespace PhoneFlash.Services
 
                 try
                 {
-                    // The cb value is built once when the type is initialized, so every call in
-                    // the same process sends the same GUID.
+                    // A new cb value is built for each call.
                     var resp = await client.GetAsync(totalEndpoint);
                     var body = await resp.Content.ReadAsStringAsync();
 
