@@ -67,6 +67,8 @@ namespace PhoneFlash.Views
         public async Task<bool> StartBurningProcess()
         {
             bool success = false;
+            // This job's own token: a later Start makes a new source.
+            CancellationToken token = cts.Token;
 
             await Task.Delay(1000);
 
@@ -79,7 +81,12 @@ namespace PhoneFlash.Views
             {
                 // Step 2: Check USB Connection
                 UpdateProgress("יש לחבר את המכשיר למחשב");
-                bool successConnect = await WaitForUSBConnection(cts.Token, 1800);
+                bool successConnect = await WaitForUSBConnection(token, 1800);
+                if (!successConnect)
+                {
+                    OnBurningFailed();
+                    return success;
+                }
                 detectedPort = PortDetector.DetectPhonePort();
                 UpdateProgress("Checking version file...");
                 // Step 3: Download the version RAR file
@@ -100,6 +107,8 @@ namespace PhoneFlash.Views
                         // Step 5: Run the flashing tool on the extracted file
                         try
                         {
+                            // A cancel after the USB wait stops the job here, before it flashes.
+                            token.ThrowIfCancellationRequested();
                             // Log under a distinct transaction to help track failures
                             FlashTransaction trx = CreateTrx();
 
