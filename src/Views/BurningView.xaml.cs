@@ -319,10 +319,11 @@ namespace PhoneFlash.Views
 
         private bool IsPhoneConnected()
         {
-            ManagementObjectSearcher scanner = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE '%VID_0E8D&PID_2000%'");
+            using ManagementObjectSearcher scanner = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE DeviceID LIKE '%VID_0E8D&PID_2000%'");
             // Any PnP entity whose DeviceID contains this vendor/product pair counts as connected.
             // A count above zero is enough.
-            return scanner.Get().Count > 0;
+            using ManagementObjectCollection found = scanner.Get();
+            return found.Count > 0;
         }
 
         private async Task<bool> DownloadVersionFileIfNeeded()
