@@ -52,10 +52,20 @@ namespace PhoneFlash.Views
             ResetStartButton();
 
             // React to credit changes to update enabled state
-            UserState.Instance.CreditsChanged += (credits) => BtnStart.IsEnabled = isEnabledFlash();
+            Action<int> creditsChanged = (credits) => BtnStart.IsEnabled = isEnabledFlash();
+            UserState.Instance.CreditsChanged += creditsChanged;
             // Credits and the unsynced flag can change from other views or from the background
             // sync, so the Start button's enabled state is recomputed whenever either changes.
-            UserState.Instance.HasUnsyncedChanged += (hasUnsynced) => BtnStart.IsEnabled = isEnabledFlash();
+            Action<bool> hasUnsyncedChanged = (hasUnsynced) => BtnStart.IsEnabled = isEnabledFlash();
+            UserState.Instance.HasUnsyncedChanged += hasUnsyncedChanged;
+
+            // Each navigation shows a new view, so an unloaded one leaves the static events.
+            Unloaded += (sender, e) =>
+            {
+                Logger.LogUpdated -= AddLogToUI;
+                UserState.Instance.CreditsChanged -= creditsChanged;
+                UserState.Instance.HasUnsyncedChanged -= hasUnsyncedChanged;
+            };
         }
         public async Task<bool> _StartBurningProcess()
         {
