@@ -213,8 +213,8 @@ namespace PhoneFlash.DB
             catch (Exception ex)
             {
                 Utilities.Logger.error($"HasUnsyncedTransactions failed for user {userName}: {ex}");
-                // A query failure reports false, the same answer as having nothing to sync.
-                return false;
+                // A query failure reports true: a finished job may still be waiting to sync.
+                return true;
             }
         }
 
