@@ -15,14 +15,14 @@ namespace PhoneFlash.Services
         private static Process process;
 
         /// <summary>
-        /// Flashes a device using the specified PAC file and port.
+        /// Flashes a device using the specified scatter file and port.
         /// </summary>
-        /// <param name="pacFile">The path to the PAC file.</param>
+        /// <param name="scatterFile">The path to the scatter file.</param>
         /// <param name="port">The port to use for flashing.</param>
         /// <param name="resetPhone">Indicates whether to reset the phone after flashing.</param>
         /// <param name="progressCallback">A callback to report progress and log messages.</param>
         /// <returns>True if flashing is successful; otherwise, false.</returns>
-        public static async Task<bool> FlashDevice(string pacFile, string port, bool resetPhone, Action<string, LogLevel> progressCallback = null)
+        public static async Task<bool> FlashDevice(string scatterFile, string port, bool resetPhone, Action<string, LogLevel> progressCallback = null)
         {
 
             try
@@ -46,7 +46,7 @@ namespace PhoneFlash.Services
                 string toolPath = Path.Combine(localSPToolDir, "flash_tool.exe");
                 string daFile = FileHelper.FindFile("MTK_AllInOne_DA.bin", localSPToolDir);
 
-                string arguments = $"-c firmware-upgrade -s \"{pacFile}\" -d \"{daFile}\" -t without -r -b";
+                string arguments = $"-c firmware-upgrade -s \"{scatterFile}\" -d \"{daFile}\" -t without -r -b";
 
                 var psi = new ProcessStartInfo
                 {
@@ -122,7 +122,7 @@ namespace PhoneFlash.Services
             }
             finally
             {
-                FileHelper.DeleteFile(pacFile);
+                FileHelper.DeleteFile(scatterFile);
                 Logger.info("Version file deleted successfully.");
             }
 

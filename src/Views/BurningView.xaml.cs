@@ -32,7 +32,7 @@ namespace PhoneFlash.Views
         private bool _isBurning = false;
         private string rarFilePath = Path.Combine(Path.GetTempPath(), "version_show.rar");
         private string extractDir = null;
-        private string pacFilePath = null;
+        private string scatterFilePath = null;
         private string _selectedFirmwareType = "showf2";
         public BurningView(MainWindow mainWindow)
         {
@@ -123,7 +123,7 @@ namespace PhoneFlash.Views
                             FlashTransaction trx = CreateTrx();
 
                             UpdateProgress("Starting flashing process...");
-                            success = await RunFlashingSoftware(this.pacFilePath);
+                            success = await RunFlashingSoftware(this.scatterFilePath);
                             // Ensure progress bar completes when flashing succeeds
                             if (success)
                             {
@@ -387,9 +387,9 @@ namespace PhoneFlash.Views
             // fails, and otherwise by the finally block in StartBurningProcess once flashing ends.
             extractDir = SecureTempFolder.Create();
             UpdateProgress("File Extracting started.");
-            pacFilePath = FileExtractService.ExtractRarFile(rarFilePath, extractDir, password.AsSpan());
+            scatterFilePath = FileExtractService.ExtractRarFile(rarFilePath, extractDir, password.AsSpan());
             // A null path means the archive produced no usable flash file.
-            var success = pacFilePath is not null;
+            var success = scatterFilePath is not null;
             if (success)
             {
                 UpdateProgress("Version file extracted successfully.");
@@ -401,14 +401,14 @@ namespace PhoneFlash.Views
             }
             return success;
         }
-        private async Task<bool> RunFlashingSoftware(string pacFilePath)
+        private async Task<bool> RunFlashingSoftware(string scatterFilePath)
         {
             bool resetPhone = true;
             // Flashing runs on a thread-pool thread. Its progress callback arrives off the UI
             // thread and has to go through Dispatcher.Invoke, because UpdateProgress writes to
             // TxtProgress.
             bool success = await Task.Run(
-                () => FlashingTool.FlashDevice(pacFilePath,detectedPort, resetPhone, (msg, level) =>
+                () => FlashingTool.FlashDevice(scatterFilePath,detectedPort, resetPhone, (msg, level) =>
                 {
                     // Always call UpdateProgress on UI thread
                     Dispatcher.Invoke(() => UpdateProgress(msg, level));
