@@ -175,9 +175,9 @@ namespace PhoneFlash.DB
                         DeviceId = reader.IsDBNull(3) ? null : reader.GetString(3),
                         Status = Enum.TryParse<FlashStatus>(reader.GetString(4), out var s) ? s : FlashStatus.Pending,
                         StartedAt = DateTime.Parse(reader.GetString(5)),
-                        FinishedAt = reader.IsDBNull(6) ? (DateTime?)null : DateTime.Parse(reader.GetString(6)),
+                        FinishedAt = reader.IsDBNull(6) ? null : DateTime.Parse(reader.GetString(6)),
                         RetryCount = reader.GetInt32(7),
-                        LastSyncAttempt = reader.IsDBNull(8) ? (DateTime?)null : DateTime.Parse(reader.GetString(8))
+                        LastSyncAttempt = reader.IsDBNull(8) ? null : DateTime.Parse(reader.GetString(8))
                     });
                 }
             }

@@ -56,7 +56,7 @@ namespace PhoneFlash.Services
                         friendly = parsedErr.message.ToString();
                     }
                     // strip HTML tags and map known credential errors
-                    friendly = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(friendly, "<.*?>", string.Empty)).Trim();
+                    friendly = System.Net.WebUtility.HtmlDecode(Regex.Replace(friendly, "<.*?>", string.Empty)).Trim();
                     // Known credential failures become one fixed Hebrew message; any other server
                     // text is shown as it arrives.
                     if (friendly.IndexOf("incorrect_password", StringComparison.OrdinalIgnoreCase) >= 0 ||
@@ -105,7 +105,7 @@ namespace PhoneFlash.Services
                         friendly = parsedBody.message.ToString();
                     }
 
-                    friendly = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(friendly, "<.*?>", string.Empty)).Trim();
+                    friendly = System.Net.WebUtility.HtmlDecode(Regex.Replace(friendly, "<.*?>", string.Empty)).Trim();
                     if (friendly.IndexOf("incorrect_password", StringComparison.OrdinalIgnoreCase) >= 0 ||
                         friendly.IndexOf("username or password", StringComparison.OrdinalIgnoreCase) >= 0)
                     {

@@ -11,7 +11,7 @@ namespace PhoneFlash.Services
     {
         private CancellationTokenSource _cts;
 
-        public async System.Threading.Tasks.Task<bool> DownloadFileAsync(string fileUrl, string destinationPath)
+        public async Task<bool> DownloadFileAsync(string fileUrl, string destinationPath)
         {
             _cts = new CancellationTokenSource();
             CancellationToken token = _cts.Token;

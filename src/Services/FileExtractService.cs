@@ -14,7 +14,7 @@ namespace PhoneFlash.Services
         {
             try
             {
-                using (SevenZipExtractor.ArchiveFile archive = new ArchiveFile(rarFilePath))
+                using (ArchiveFile archive = new ArchiveFile(rarFilePath))
                 {
                     foreach (var entry in archive.Entries)
                     {

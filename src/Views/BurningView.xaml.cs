@@ -553,7 +553,7 @@ namespace PhoneFlash.Views
                 // The server call runs on a thread-pool thread so the success view shows at once.
                 // UserState is updated through the dispatcher because its change events update the
                 // Start button.
-                _ = System.Threading.Tasks.Task.Run(async () =>
+                _ = Task.Run(async () =>
                 {
                     var res = await BurnService.SuccessBurnAsync(UserState.Instance.Token, trxId, App.DeviceId);
 
