@@ -42,7 +42,7 @@ namespace PhoneFlash
             }
             else
             {
-                // At zero credits BurningView's Start stays disabled, so a logged-out user starts here.
+                // No stored login: the user logs in first.
                 new LoginWindow().Show();
             }
         }
